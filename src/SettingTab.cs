@@ -455,9 +455,8 @@ namespace CompactHelper.Forms
                     trackBar.Value = Convert.ToInt32(_Single0);
                     textBox.Text = Convert.ToString(_IsFloat ? (_Single0 / 100F) : _Single0, System.Globalization.CultureInfo.CurrentCulture);
                 };
-                // Only the bar becomes LastControl, so the next editor on this row is placed right
-                // after the bar, not after its value box.
-                LastControl = trackBar;
+                // The value box is the last control on this row, so the next editor follows it.
+                LastControl = textBox;
                 Controls.Add(trackBar);
                 Controls.Add(textBox);
                 return trackBar;
