@@ -177,7 +177,7 @@ namespace CompactHelper.Forms
                     textBox.Width = 200;
                 }
                 // Text that fails to parse, including empty text, is stored as zero for the
-                // numeric types.
+                // numeric types. A typed '.' is read as the culture's decimal separator.
                 textBox.TextChanged += delegate
                 {
                     if (dataType == typeof(int))
@@ -186,7 +186,7 @@ namespace CompactHelper.Forms
                     }
                     else if (dataType == typeof(float))
                     {
-                        NativeMethods.SetSetting(section, key, float.TryParse(textBox.Text, out var _Single0) ? _Single0 : 0.0F, FileName);
+                        NativeMethods.SetSetting(section, key, float.TryParse(textBox.Text.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out var _Single0) ? _Single0 : 0.0F, FileName);
                     }
                     else if (dataType == typeof(byte))
                     {
@@ -356,9 +356,10 @@ namespace CompactHelper.Forms
                 {
                     if (_IsFloat)
                     {
-                        // If parsing fails, the value is 0 and is then clamped to the range like
-                        // any other number.
-                        float.TryParse(textBox.Text, out var _Single0);
+                        // The key filter only lets '.' through as the decimal point, so it is read
+                        // as the culture's separator. If parsing fails, the value is 0 and is then
+                        // clamped to the range like any other number.
+                        float.TryParse(textBox.Text.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out var _Single0);
                         // Out-of-range input is replaced by the limit. Focus and caret placement
                         // let typing continue at the end of the corrected text.
                         if (Convert.ToInt32(_Single0 * 100) > trackBar.Maximum)

@@ -2,6 +2,7 @@ namespace CompactHelper.Forms.Tests
 {
     using System;
     using System.Drawing;
+    using System.Globalization;
     using System.IO;
     using System.Reflection;
     using System.Windows.Forms;
@@ -13,6 +14,7 @@ namespace CompactHelper.Forms.Tests
     /// </summary>
     public sealed class SettingTabTests : IDisposable
     {
+        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
         private readonly string _fileName = Path.GetTempFileName();
         private readonly Form _form = new Form();
         private readonly SettingTab _tab;
@@ -27,6 +29,7 @@ namespace CompactHelper.Forms.Tests
 
         public void Dispose()
         {
+            CultureInfo.CurrentCulture = _culture;
             _form.Dispose();
             File.Delete(_fileName);
         }
@@ -100,6 +103,10 @@ namespace CompactHelper.Forms.Tests
             floatBox.Text = string.Empty;
             byteBox.Text = "256";
             Assert.Equal(new[] { "[T]", "Int=0", "Float=0", "Byte=0", "Text=world" }, Lines);
+
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            floatBox.Text = "2.25";
+            Assert.Equal("Float=2,25", Lines[2]);
         }
 
         [Fact]
@@ -154,6 +161,10 @@ namespace CompactHelper.Forms.Tests
             hundredths.Value = 250;
             Assert.Equal(new[] { "[B]", "Whole=12", "Half=2.5" }, Lines);
             Assert.Equal("2.5", ValueBox(hundredths).Text);
+
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            ValueBox(hundredths).Text = "1.5";
+            Assert.Equal(150, hundredths.Value);
         }
 
         [Fact]
