@@ -76,26 +76,26 @@ namespace CompactHelper
         {
             sectionEnd = -1;
             bool inSection = false;
-            for (int _Index = 0; _Index < lines.Count; _Index++)
+            for (int index = 0; index < lines.Count; index++)
             {
-                string _String0 = lines[_Index].Trim();
-                if (_String0.StartsWith("[") && _String0.EndsWith("]"))
+                string line = lines[index].Trim();
+                if (line.StartsWith("[") && line.EndsWith("]"))
                 {
-                    inSection = string.Equals(_String0.Substring(1, _String0.Length - 2).Trim(), section, StringComparison.OrdinalIgnoreCase);
+                    inSection = string.Equals(line.Substring(1, line.Length - 2).Trim(), section, StringComparison.OrdinalIgnoreCase);
                     if (inSection)
                     {
-                        sectionEnd = _Index + 1;
+                        sectionEnd = index + 1;
                     }
                 }
-                else if (inSection && _String0.Length > 0)
+                else if (inSection && line.Length > 0)
                 {
-                    int equals = _String0.IndexOf('=');
-                    if (equals > 0 && string.Equals(_String0.Substring(0, equals).Trim(), key, StringComparison.OrdinalIgnoreCase))
+                    int equals = line.IndexOf('=');
+                    if (equals > 0 && string.Equals(line.Substring(0, equals).Trim(), key, StringComparison.OrdinalIgnoreCase))
                     {
-                        return _Index;
+                        return index;
                     }
 
-                    sectionEnd = _Index + 1;
+                    sectionEnd = index + 1;
                 }
             }
 

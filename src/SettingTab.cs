@@ -182,15 +182,15 @@ namespace CompactHelper.Forms
                 {
                     if (dataType == typeof(int))
                     {
-                        NativeMethods.SetSetting(section, key, int.TryParse(textBox.Text, out var _Int0) ? _Int0 : 0, FileName);
+                        NativeMethods.SetSetting(section, key, int.TryParse(textBox.Text, out var intValue) ? intValue : 0, FileName);
                     }
                     else if (dataType == typeof(float))
                     {
-                        NativeMethods.SetSetting(section, key, float.TryParse(textBox.Text.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out var _Single0) ? _Single0 : 0.0F, FileName);
+                        NativeMethods.SetSetting(section, key, float.TryParse(textBox.Text.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out var floatValue) ? floatValue : 0.0F, FileName);
                     }
                     else if (dataType == typeof(byte))
                     {
-                        NativeMethods.SetSetting(section, key, byte.TryParse(textBox.Text, out var _Byte0) ? _Byte0 : 0.0F, FileName);
+                        NativeMethods.SetSetting(section, key, byte.TryParse(textBox.Text, out var byteValue) ? byteValue : 0.0F, FileName);
                     }
                     else
                     {
@@ -274,14 +274,14 @@ namespace CompactHelper.Forms
                 {
                     // If the stored value matches no option, the loop ends without a match and the
                     // current selection is left as it is.
-                    string _String0 = NativeMethods.GetSetting(section, key, FileName, typeof(string), "default");
-                    for (int _Index = 0; _Index < options.Length; _Index++)
+                    string storedOption = NativeMethods.GetSetting(section, key, FileName, typeof(string), "default");
+                    for (int index = 0; index < options.Length; index++)
                     {
-                        if (_String0 == options[_Index])
+                        if (storedOption == options[index])
                         {
                             // Setting SelectedIndex raises SelectedIndexChanged, which saves the
                             // matched option back to the file.
-                            comboBox.SelectedIndex = _Index;
+                            comboBox.SelectedIndex = index;
                             return;
                         }
                     }
@@ -299,16 +299,16 @@ namespace CompactHelper.Forms
                 // A fractional part in any of minimum, maximum or tickFrequency switches the bar
                 // to hundredths, because TrackBar only holds ints. For example, 0 to 10 step 0.5
                 // becomes 0 to 1000 step 50.
-                bool _IsFloat = !MathHelper.FloatEqual(minimum % 1, 0) || !MathHelper.FloatEqual(maximum % 1, 0) || !MathHelper.FloatEqual(tickFrequency % 1, 0);
+                bool isFloat = !MathHelper.FloatEqual(minimum % 1, 0) || !MathHelper.FloatEqual(maximum % 1, 0) || !MathHelper.FloatEqual(tickFrequency % 1, 0);
                 var trackBar = new TrackBar
                 {
                     AutoSize = false,
                     Location = GetCurrentLocation + new Size(-7, 0),
                     Size = new Size((barWidth > 0) ? barWidth : 88, 24),
-                    TickFrequency = _IsFloat ? Convert.ToInt32(tickFrequency * 100) : Convert.ToInt32(tickFrequency),
-                    Minimum = _IsFloat ? Convert.ToInt32(minimum * 100) : Convert.ToInt32(minimum),
-                    Maximum = _IsFloat ? Convert.ToInt32(maximum * 100) : Convert.ToInt32(maximum),
-                    LargeChange = _IsFloat ? Convert.ToInt32(tickFrequency * 100) : Convert.ToInt32(tickFrequency),
+                    TickFrequency = isFloat ? Convert.ToInt32(tickFrequency * 100) : Convert.ToInt32(tickFrequency),
+                    Minimum = isFloat ? Convert.ToInt32(minimum * 100) : Convert.ToInt32(minimum),
+                    Maximum = isFloat ? Convert.ToInt32(maximum * 100) : Convert.ToInt32(maximum),
+                    LargeChange = isFloat ? Convert.ToInt32(tickFrequency * 100) : Convert.ToInt32(tickFrequency),
                     TabStop = true,
                     TabIndex = CurrentRow + (CurrentColumn * MaxRows),
                     TickStyle = TickStyle.None,
@@ -322,7 +322,7 @@ namespace CompactHelper.Forms
                     TabStop = true,
                     TabIndex = CurrentRow + (CurrentColumn * MaxRows),
                 };
-                if (_IsFloat)
+                if (isFloat)
                 {
                     textBox.MaxLength = 7;
                     textBox.TextAlign = HorizontalAlignment.Center;
@@ -336,7 +336,7 @@ namespace CompactHelper.Forms
                 }
                 trackBar.ValueChanged += delegate
                 {
-                    if (_IsFloat)
+                    if (isFloat)
                     {
                         // Dividing by 100 undoes the hundredths scaling, so a bar value of 250 is
                         // saved as 2.5.
@@ -354,22 +354,22 @@ namespace CompactHelper.Forms
                 };
                 textBox.TextChanged += delegate
                 {
-                    if (_IsFloat)
+                    if (isFloat)
                     {
                         // The key filter only lets '.' through as the decimal point, so it is read
                         // as the culture's separator. If parsing fails, the value is 0 and is then
                         // clamped to the range like any other number.
-                        float.TryParse(textBox.Text.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out var _Single0);
+                        float.TryParse(textBox.Text.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out var floatValue);
                         // Out-of-range input is replaced by the limit. Focus and caret placement
                         // let typing continue at the end of the corrected text.
-                        if (Convert.ToInt32(_Single0 * 100) > trackBar.Maximum)
+                        if (Convert.ToInt32(floatValue * 100) > trackBar.Maximum)
                         {
                             trackBar.Value = trackBar.Maximum;
                             textBox.Text = Convert.ToString(trackBar.Maximum / 100F, System.Globalization.CultureInfo.CurrentCulture);
                             textBox.Focus();
                             textBox.Select(textBox.Text.Length, 0);
                         }
-                        else if (Convert.ToInt32(_Single0 * 100) < trackBar.Minimum)
+                        else if (Convert.ToInt32(floatValue * 100) < trackBar.Minimum)
                         {
                             trackBar.Value = trackBar.Minimum;
                             textBox.Text = Convert.ToString(trackBar.Minimum / 100F, System.Globalization.CultureInfo.CurrentCulture);
@@ -378,20 +378,20 @@ namespace CompactHelper.Forms
                         }
                         else
                         {
-                            trackBar.Value = Convert.ToInt32(_Single0 * 100);
+                            trackBar.Value = Convert.ToInt32(floatValue * 100);
                         }
                     }
                     else
                     {
-                        int.TryParse(textBox.Text, out var _Int0);
-                        if (_Int0 > trackBar.Maximum)
+                        int.TryParse(textBox.Text, out var intValue);
+                        if (intValue > trackBar.Maximum)
                         {
                             trackBar.Value = trackBar.Maximum;
                             textBox.Text = Convert.ToString(trackBar.Maximum);
                             textBox.Focus();
                             textBox.Select(textBox.Text.Length, 0);
                         }
-                        else if (_Int0 < trackBar.Minimum)
+                        else if (intValue < trackBar.Minimum)
                         {
                             trackBar.Value = trackBar.Minimum;
                             textBox.Text = Convert.ToString(trackBar.Minimum);
@@ -400,13 +400,13 @@ namespace CompactHelper.Forms
                         }
                         else
                         {
-                            trackBar.Value = Convert.ToInt32(_Int0);
+                            trackBar.Value = Convert.ToInt32(intValue);
                         }
                     }
                 };
                 textBox.KeyPress += delegate (object sender, KeyPressEventArgs e)
                 {
-                    if (_IsFloat)
+                    if (isFloat)
                     {
                         if (!float.TryParse(e.KeyChar.ToString(), out var _) || !char.IsDigit(e.KeyChar))
                         {
@@ -437,24 +437,24 @@ namespace CompactHelper.Forms
                     // The stored value is read as a float for both modes and scaled to hundredths
                     // only for fractional bars. It is clamped before assignment because
                     // TrackBar.Value throws outside Minimum..Maximum.
-                    float _Single0 = NativeMethods.GetSetting(section, key, FileName, typeof(float), 0F);
-                    if (_IsFloat)
+                    float floatValue = NativeMethods.GetSetting(section, key, FileName, typeof(float), 0F);
+                    if (isFloat)
                     {
-                        _Single0 *= 100F;
+                        floatValue *= 100F;
                     }
-                    if (Convert.ToInt32(_Single0) > trackBar.Maximum)
+                    if (Convert.ToInt32(floatValue) > trackBar.Maximum)
                     {
-                        _Single0 = trackBar.Maximum;
+                        floatValue = trackBar.Maximum;
                     }
-                    else if (Convert.ToInt32(_Single0) < trackBar.Minimum)
+                    else if (Convert.ToInt32(floatValue) < trackBar.Minimum)
                     {
-                        _Single0 = trackBar.Minimum;
+                        floatValue = trackBar.Minimum;
                     }
                     // Setting Value can raise ValueChanged, which saves and fills the box. The
                     // next line then sets the box text from the clamped value in the current
                     // culture.
-                    trackBar.Value = Convert.ToInt32(_Single0);
-                    textBox.Text = Convert.ToString(_IsFloat ? (_Single0 / 100F) : _Single0, System.Globalization.CultureInfo.CurrentCulture);
+                    trackBar.Value = Convert.ToInt32(floatValue);
+                    textBox.Text = Convert.ToString(isFloat ? (floatValue / 100F) : floatValue, System.Globalization.CultureInfo.CurrentCulture);
                 };
                 // The value box is the last control on this row, so the next editor follows it.
                 LastControl = textBox;
