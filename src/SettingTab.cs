@@ -38,7 +38,7 @@ namespace CompactHelper.Forms
         /// 2 px right of the previous control on this row. y is CurrentRow * 24 + 8, so column 1,
         /// row 3 with no control yet gives (280, 80).
         /// </summary>
-        public Point GetCurrentLocation => new Point((LastControl == null) ? CurrentColumn * 280 : 0 + (LastControl?.Right + 2 ?? 0), (CurrentRow * 24) + 8);
+        public Point GetCurrentLocation => new Point((LastControl == null) ? CurrentColumn * 280 : LastControl.Right + 2, (CurrentRow * 24) + 8);
 
         public void NewLine()
         {
@@ -263,7 +263,7 @@ namespace CompactHelper.Forms
                     TabIndex = CurrentRow + (CurrentColumn * MaxRows),
                     DropDownStyle = ComboBoxStyle.DropDownList,
                 };
-                comboBox.Items.AddRange(Array.ConvertAll<string, object>(displayOptions, input => input));
+                comboBox.Items.AddRange(displayOptions);
                 comboBox.SelectedIndexChanged += delegate
                 {
                     // options and displayOptions are matched by index, so the saved value is the
@@ -400,7 +400,7 @@ namespace CompactHelper.Forms
                         }
                         else
                         {
-                            trackBar.Value = Convert.ToInt32(intValue);
+                            trackBar.Value = intValue;
                         }
                     }
                 };
